@@ -41,8 +41,12 @@ namespace HexFileOperation
         /// <returns>Return whether operate succeed</returns>
         public bool LoadHexFile()
         {
-            // A null path throws here, outside the try, rather than returning false.
-            if (HexFilePath.Trim().Length == 0)
+            BinContent = null;
+            _dataEncounted = false;
+            _startAddress = 0;
+            _previousSegmentAddress = 0;
+
+            if (string.IsNullOrWhiteSpace(HexFilePath))
             {
                 return false;
             }
@@ -51,8 +55,6 @@ namespace HexFileOperation
             {
                 HexContent = File.ReadAllText(HexFilePath);
 
-                // State is not reset, so loading again on the same instance appends to the earlier
-                // image.
                 if (ConvertHexContentToBinFile())
                 {
                     if(BinFilePath != null)
@@ -78,9 +80,7 @@ namespace HexFileOperation
         /// <returns>Return whether convert succeed</returns>
         private bool ConvertHexContentToBinFile()
         {
-            // Only CRLF separates lines; with LF-only endings a whole file reaches validation as
-            // one segment and fails.
-            foreach (string segment in HexContent.Split("\r\n"))
+            foreach (string segment in HexContent.Split("\n"))
             {
                 if (SegmentValidation(segment.Trim().Replace("\r\n", "")))
                 {
@@ -147,9 +147,7 @@ namespace HexFileOperation
             byte[] hexArray = GlobalTool.ConvertStringToHexArray(segment[1..]);
             byte numberOfDataByte = hexArray[0];
             byte recordType = hexArray[3];
-            // A zero-length data record yields null content, and copying zero bytes from it still
-            // throws, which LoadHexFile reports as failure.
-            byte[] content = numberOfDataByte == 0 ? null : hexArray.Skip(4).Take(numberOfDataByte).ToArray();
+            byte[] content = hexArray.Skip(4).Take(numberOfDataByte).ToArray();
 
             if (recordType == 0)
             {
@@ -188,8 +186,8 @@ namespace HexFileOperation
             {
                 if (_dataEncounted)
                 {
-                    // If this recored contain address and the data has been copyed, then set the address accent to _address, this is means totally 64KB memory
-                    _previousSegmentAddress = _address;
+                    // If this recored contain address and the data has been copyed, then move the base up by _address, the end of the data copied in this 64KB memory
+                    _previousSegmentAddress += _address;
                 }
             }
         }

@@ -35,7 +35,7 @@ namespace HexFileOperation.Tests
 
         private string WriteTwoRecordHex(string newLine = "\r\n")
         {
-            return WriteHex("two.hex", newLine, Record(0x0010, 0, 1, 2, 3, 4), Record(0x0018, 0, 0xAA, 0xBB), EndOfFile);
+            return WriteHex("two.hex", newLine, ":00001000F0", Record(0x0010, 0, 1, 2, 3, 4), Record(0x0018, 0, 0xAA, 0xBB), EndOfFile);
         }
 
         private static HexFileTool Load(string hexPath, string binPath = null, bool firstRecordAsStart = false, HexFileTool tool = null)
@@ -49,6 +49,7 @@ namespace HexFileOperation.Tests
 
         [Theory]
         [InlineData("\r\n")]
+        [InlineData("\n")]
         public void LoadTurnsDataRecordsIntoImageFromAddressZero(string newLine)
         {
             string path = WriteTwoRecordHex(newLine);
@@ -80,14 +81,41 @@ namespace HexFileOperation.Tests
         }
 
         [Fact]
+        public void ExtendedAddressRecordsPlaceEachSegmentAfterTheDataBeforeIt()
+        {
+            string path = WriteHex("three.hex", "\r\n",
+                Record(0xFFF0, 0, Enumerable.Repeat((byte)0x11, 16).ToArray()), Record(0, 4, 0x00, 0x01),
+                Record(0xFFF0, 0, Enumerable.Repeat((byte)0x22, 16).ToArray()), Record(0, 4, 0x00, 0x02),
+                Record(0x0000, 0, Enumerable.Repeat((byte)0x33, 16).ToArray()), EndOfFile);
+
+            byte[] image = Load(path, firstRecordAsStart: true).BinContent;
+
+            Assert.Equal(0x10020, image.Length);
+            Assert.All(image[..0x10], b => Assert.Equal(0x11, b));
+            Assert.All(image[0x10000..0x10010], b => Assert.Equal(0x22, b));
+            Assert.All(image[0x10010..], b => Assert.Equal(0x33, b));
+        }
+
+        [Fact]
+        public void LoadingAgainGivesOnlyTheSecondFilesImage()
+        {
+            HexFileTool tool = Load(WriteHex("a.hex", "\r\n", Record(0, 0, 1, 2, 3, 4, 5, 6, 7, 8), EndOfFile));
+
+            Load(WriteHex("b.hex", "\r\n", Record(0, 0, 9, 10), EndOfFile), tool: tool);
+
+            Assert.Equal(new byte[] { 9, 10 }, tool.BinContent);
+        }
+
+        [Fact]
         public void BadFileOrPathReturnsFalse()
         {
             string goodRecord = Record(0x0010, 0, 1, 2, 3, 4);
             string[] paths =
             {
                 WriteHex("checksum.hex", "\r\n", goodRecord[..^2] + "00", EndOfFile),
-                WriteHex("colon.hex", "\r\n", goodRecord[1..], EndOfFile),
+                WriteHex("colon.hex", "\r\n", goodRecord.Replace(':', '0'), EndOfFile),
                 " ",
+                null,
                 Path.Combine(_folder, "missing.hex"),
             };
 
