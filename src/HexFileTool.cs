@@ -158,8 +158,7 @@ namespace HexFileOperation
                 if (!_dataEncounted && HexFileToolConfiguration.RegardTheFirstSegmentAsTheStartAddressOfDestinyFile == true)
                 {
                     // The first segment that contains data is regarded as the start address at destiny file
-                    _previousSegmentAddress = 0;
-                    _startAddress = _address;
+                    _startAddress = _address + _previousSegmentAddress;
                 }
 
                 if (BinContent == null)
@@ -177,17 +176,18 @@ namespace HexFileOperation
                 // start address; e.g. base 0x10000, address 0x0010, start 0 puts the data at
                 // 0x10010.
                 Array.Copy(content, 0, BinContent, _address + _previousSegmentAddress - _startAddress, numberOfDataByte);
-                // After this, _address points just past the record, so a later type 4 record takes
-                // the end of the copied data as its base.
+                // After this, _address points just past the record.
                 _address += (byte)numberOfDataByte;
                 _dataEncounted = true;
             }
             else if (recordType == 4)
             {
-                if (_dataEncounted)
+                // The base is the record's upper 16 address bits; one given before any data is the
+                // start address at destiny file
+                _previousSegmentAddress = (long)((content[0] << 8) + content[1]) << 16;
+                if (!_dataEncounted)
                 {
-                    // If this recored contain address and the data has been copyed, then move the base up by _address, the end of the data copied in this 64KB memory
-                    _previousSegmentAddress += _address;
+                    _startAddress = _previousSegmentAddress;
                 }
             }
         }

@@ -80,20 +80,21 @@ namespace HexFileOperation.Tests
             Assert.Equal(new byte[] { 1, 2, 3, 4, 0, 0, 0, 0, 0xAA, 0xBB }, tool.BinContent);
         }
 
-        [Fact]
-        public void ExtendedAddressRecordsPlaceEachSegmentAfterTheDataBeforeIt()
+        [Theory]
+        [InlineData(false, 0x08000000)]
+        [InlineData(true, 0x0800FFF0)]
+        public void ExtendedAddressRecordsPlaceDataAtItsFullAddress(bool firstRecordAsStart, int start)
         {
-            string path = WriteHex("three.hex", "\r\n",
-                Record(0xFFF0, 0, Enumerable.Repeat((byte)0x11, 16).ToArray()), Record(0, 4, 0x00, 0x01),
-                Record(0xFFF0, 0, Enumerable.Repeat((byte)0x22, 16).ToArray()), Record(0, 4, 0x00, 0x02),
+            string path = WriteHex("three.hex", "\r\n", Record(0, 4, 0x08, 0x00),
+                Record(0xFFF0, 0, Enumerable.Repeat((byte)0x11, 16).ToArray()), Record(0, 4, 0x08, 0x01),
+                Record(0x0010, 0, Enumerable.Repeat((byte)0x22, 16).ToArray()), Record(0, 4, 0x08, 0x03),
                 Record(0x0000, 0, Enumerable.Repeat((byte)0x33, 16).ToArray()), EndOfFile);
 
-            byte[] image = Load(path, firstRecordAsStart: true).BinContent;
-
-            Assert.Equal(0x10020, image.Length);
-            Assert.All(image[..0x10], b => Assert.Equal(0x11, b));
-            Assert.All(image[0x10000..0x10010], b => Assert.Equal(0x22, b));
-            Assert.All(image[0x10010..], b => Assert.Equal(0x33, b));
+            byte[] expected = new byte[0x08030010 - start];
+            Array.Fill(expected, (byte)0x11, 0x0800FFF0 - start, 16);
+            Array.Fill(expected, (byte)0x22, 0x08010010 - start, 16);
+            Array.Fill(expected, (byte)0x33, 0x08030000 - start, 16);
+            Assert.Equal(expected, Load(path, firstRecordAsStart: firstRecordAsStart).BinContent);
         }
 
         [Fact]
