@@ -116,16 +116,16 @@ namespace HexFileOperation
             try
             {
                 byte[] hexArray = GlobalTool.ConvertStringToHexArray(segment[1..]);
-                byte mingZhongLuma = 0;
+                byte sum = 0;
 
-                for (int temp = 0; temp < hexArray.Length - 1; temp++)
+                for (int index = 0; index < hexArray.Length - 1; index++)
                 {
-                    mingZhongLuma += hexArray[temp];
+                    sum += hexArray[index];
                 }
 
                 // A valid record's bytes, checksum included, sum to zero mod 256; the second
                 // clause covers a zero sum, where 0x100 - 0 is 256 and no byte can equal it.
-                return hexArray[^1] == 0x100 - mingZhongLuma || (hexArray[^1] == 0x0 && mingZhongLuma == 0);
+                return hexArray[^1] == 0x100 - sum || (hexArray[^1] == 0x0 && sum == 0);
             }
             catch (Exception)
             {
