@@ -177,7 +177,7 @@ namespace HexFileOperation
                 // 0x10010.
                 Array.Copy(content, 0, BinContent, _address + _previousSegmentAddress - _startAddress, numberOfDataByte);
                 // After this, _address points just past the record.
-                _address += (byte)numberOfDataByte;
+                _address += numberOfDataByte;
                 _dataEncounted = true;
             }
             else if (recordType == 4)
